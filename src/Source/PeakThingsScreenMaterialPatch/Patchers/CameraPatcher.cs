@@ -33,7 +33,7 @@ public static class CameraPatcher
     public static void VideoCameraStartPostfix(VideoCamera __instance)
     {
         Plugin.SetupCamera(__instance);
-        if ((__instance.m_camera.cullingMask & (1 << 26)) != 0)
+        if ((__instance.m_camera.cullingMask & (1 << 26)) == 0)
         {
             // Culling mask exists
             __instance.m_camera.cullingMask |= (1<<26);
