@@ -21,7 +21,7 @@ public class PluginTests
     }
 
     [Fact]
-    public void LoadsAndLoadsItsBundle()
+    public void LogsItsLoadAndLoadsItsBundle()
     {
         var log = World.Log.ToString();
         Assert.Contains("Plugin PeakThingsCameraMaterialPatch is loaded!", log);
