@@ -1,5 +1,7 @@
 // Plays the host's part on the stand-ins in stubs/: BepInEx loading the plugins as PEAK starts, the game loading its scene, and items put into play.
 using System;
+using System.Linq;
+using Evaisa.PeakThings.MonoBehaviours;
 using Evaisa.PeakThings;
 using PEAKLib.Core;
 using PeakThingsCameraMaterialPatch;
@@ -95,6 +97,11 @@ public static class Host
         character.refs.customization.refs.skeletonRenderer = skeleton;
         return character;
     }
+
+    public static Camera Camera(GameObject camcorder) => camcorder.GetComponent<VideoCamera>().m_camera;
+
+    // The effect copies under a camcorder's camera.
+    public static Transform[] Quads(GameObject camcorder) => Camera(camcorder).gameObject.GetComponentsInChildren<Transform>().Skip(1).ToArray();
 
     // Camcorder parts by PeakThings' layout: Model/Body and below.
     public static Transform Body(GameObject camcorder) => camcorder.transform.GetChild(3).GetChild(1);

@@ -9,7 +9,7 @@ using UnityEngine.Rendering.Universal;
 
 int tint = Shader.PropertyToID("_Tint"), screenOn = Shader.PropertyToID("_ScreenOn"), mainTex = Shader.PropertyToID("_MainTex");
 string Materials(GameObject g) => string.Join(", ", g.GetComponentsInChildren<Renderer>().SelectMany(r => r.sharedMaterials).Select(m => m.name).Distinct());
-string Quads(GameObject g) => string.Join(", ", g.GetComponent<VideoCamera>().m_camera.gameObject.GetComponentsInChildren<Transform>().Skip(1).Select(t => $"{t.name} (layer {t.gameObject.layer})"));
+string Quads(GameObject g) => string.Join(", ", Host.Quads(g).Select(t => $"{t.name} (layer {t.gameObject.layer})"));
 
 Host.LoadPlugins(peakThingsFirst: true);
 var prefabs = PeakThings.Instance.prefabs;
@@ -80,7 +80,7 @@ Console.WriteLine($"[effects] spawned camcorder camera holds: {Quads(camcorder)}
 var fogQuad = camera.transform.GetChild(0);
 Console.WriteLine($"[effects] {fogQuad.name} at {fogQuad.position}, scale {fogQuad.localScale}; camera at {camera.transform.position}, fov {camera.fieldOfView}, aspect {camera.aspect:F2}");
 var block = new MaterialPropertyBlock();
-Renderer Copy(string name) => camera.gameObject.GetComponentsInChildren<Transform>().First(t => t.name == name).GetComponent<Renderer>();
+Renderer Copy(string name) => Host.Quads(camcorder).First(t => t.name == name).GetComponent<Renderer>();
 Copy("FogSphere(Clone)").GetPropertyBlock(block);
 Console.WriteLine($"[effects] sphere copy's _FogDensity {block.GetFloat(Host.FogDensity)}");
 var antiFx = Copy("AntiFX(Clone)");

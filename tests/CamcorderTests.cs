@@ -16,7 +16,7 @@ public class CamcorderTests
     {
         var camcorder = World.Spawn("CamcorderItem", 10);
         var screen = Host.Viewfinder(camcorder).GetComponent<Renderer>().sharedMaterial;
-        Assert.Same(World.Camera(camcorder).targetTexture, screen.GetTexture(MainTex));
+        Assert.Same(Host.Camera(camcorder).targetTexture, screen.GetTexture(MainTex));
         Assert.Equal("Screen_Scanline", screen.shader.name);
         Assert.DoesNotContain(screen, new[] { Plugin.GetScreenMaterial, Host.Viewfinder(World.Prefab("CamcorderItem")).GetComponent<Renderer>().sharedMaterial });
     }
@@ -24,13 +24,13 @@ public class CamcorderTests
     [Fact]
     public void VideoCameraTakesTheMainCamerasSetupAndLayer26()
     {
-        var camera = World.Camera(World.Spawn("CamcorderItem", 20));
+        var camera = Host.Camera(World.Spawn("CamcorderItem", 20));
         var main = MainCamera.instance.cam;
         var (data, mainData) = (camera.GetComponent<UniversalAdditionalCameraData>(), main.GetComponent<UniversalAdditionalCameraData>());
         Assert.Equal(((int)mainData.volumeLayerMask, mainData.volumeStack, mainData.requiresColorOption, mainData.requiresColorTexture, mainData.requiresDepthOption, mainData.requiresDepthTexture, main.useOcclusionCulling),
             ((int)data.volumeLayerMask, data.volumeStack, data.requiresColorOption, data.requiresColorTexture, data.requiresDepthOption, data.requiresDepthTexture, camera.useOcclusionCulling));
         Assert.Equal((0, 1 << 26), (main.cullingMask & 1 << 26, camera.cullingMask & 1 << 26));
-        var prefabCamera = World.Camera(World.Prefab("CamcorderItem"));
+        var prefabCamera = Host.Camera(World.Prefab("CamcorderItem"));
         Assert.Same(prefabCamera.transform.parent, prefabCamera.GetComponent<UniversalAdditionalCameraData>().volumeTrigger);
     }
 
@@ -99,7 +99,7 @@ public class CamcorderTests
         var item = camcorder.GetComponent<Item>();
         item.holderCharacter = Host.Skeleton();
         item.itemState = ItemState.Held;
-        return (World.Camera(camcorder), item.holderCharacter);
+        return (Host.Camera(camcorder), item.holderCharacter);
     }
 
     static float Showing(Character c) => c.refs.customization.refs.skeletonRenderer.material.GetFloat(HideTheBody.Showing);

@@ -57,7 +57,7 @@ public class ScreenTests
         Assert.Equal(Copies, World.Quads(World.Prefab("CamcorderItem")).OrderBy(n => n));
         Assert.Equal(Copies, World.Quads(camcorder).OrderBy(n => n));
         var sources = Resources.FindObjectsOfTypeAll<CameraQuad>();
-        foreach (var quad in World.Camera(camcorder).gameObject.GetComponentsInChildren<VideoCameraQuad>())
+        foreach (var quad in Host.Camera(camcorder).gameObject.GetComponentsInChildren<VideoCameraQuad>())
         {
             Assert.Equal(26, quad.gameObject.layer);
             Assert.Null(quad.GetComponent<CameraQuad>());
@@ -72,7 +72,7 @@ public class ScreenTests
     [Fact]
     public void QuadsSitInFrontOfTheCameraAndSpanThreeViewports()
     {
-        var camera = World.Camera(World.Spawn("CamcorderItem", 110));
+        var camera = Host.Camera(World.Spawn("CamcorderItem", 110));
         foreach (var quad in camera.gameObject.GetComponentsInChildren<VideoCameraQuad>())
         {
             float z = camera.nearClipPlane + quad.distance, height = 2 * z * (float)System.Math.Tan(camera.fieldOfView * System.Math.PI / 360);

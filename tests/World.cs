@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Evaisa.PeakThings;
-using Evaisa.PeakThings.MonoBehaviours;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -30,12 +29,7 @@ public static class World
 
     public static GameObject Spawn(string item, float x) => Host.Spawn(item, new Vector3(x, 0, 0));
 
-    public static Camera Camera(GameObject camcorder) => camcorder.GetComponent<VideoCamera>().m_camera;
+    public static string[] Quads(GameObject camcorder) => Host.Quads(camcorder).Select(t => t.name).ToArray();
 
-    // The effect copies under a camcorder's camera.
-    public static string[] Quads(GameObject camcorder) =>
-        Camera(camcorder).gameObject.GetComponentsInChildren<Transform>().Skip(1).Select(t => t.name).ToArray();
-
-    public static Renderer Quad(GameObject camcorder, string name) =>
-        Camera(camcorder).gameObject.GetComponentsInChildren<Transform>().First(t => t.name == name).GetComponent<Renderer>();
+    public static Renderer Quad(GameObject camcorder, string name) => Host.Quads(camcorder).First(t => t.name == name).GetComponent<Renderer>();
 }
