@@ -41,7 +41,7 @@ public static class CameraPatcher
     }
     [HarmonyPatch(typeof(FogShaderParams), nameof(FogShaderParams.Start))]
     [HarmonyPrefix]
-    public static void FogShaderStartPostfix(FogShaderParams __instance)
+    public static void FogShaderStartPrefix(FogShaderParams __instance)
     {
         // Does PeakThings have a prefab named CamcorderItem?
         if (!PeakThings.Instance.prefabs.TryGetValue("CamcorderItem",out var camcorderRef)) return;

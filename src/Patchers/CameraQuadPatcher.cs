@@ -41,7 +41,7 @@ public static class CameraQuadPatcher
 
     [HarmonyPatch(typeof(MainCamera),nameof(MainCamera.Awake))]
     [HarmonyPostfix]
-    public static void StartPostfix(MainCamera __instance)
+    public static void AwakePostfix(MainCamera __instance)
     {
         // Main camera do not have the camco mask, remove it
         if ((__instance?.cam?.cullingMask & (1 << 26)) != 0)
