@@ -58,7 +58,7 @@ public partial class Plugin : BaseUnityPlugin
         Log.LogInfo($"Plugin {Name} is loaded!");
     }
 
-    private void UpdateLayers(Scene arg0, LoadSceneMode arg1)
+    private void UpdateLayers(Scene scene, LoadSceneMode mode)
     {
         var rendererDatas = Resources.FindObjectsOfTypeAll<UniversalRendererData>();
         foreach (var renderer in rendererDatas)
@@ -411,10 +411,10 @@ public partial class Plugin : BaseUnityPlugin
     {
         if (!_windStormInitialized)
         {
-            var fogQuad = RootsWind.instance;
-            if (fogQuad is not null)
+            var rootsWind = RootsWind.instance;
+            if (rootsWind is not null)
             {
-                var cameraQuadTemplate = fogQuad.GetComponentInChildren<CameraQuad>();
+                var cameraQuadTemplate = rootsWind.GetComponentInChildren<CameraQuad>();
                 if (cameraQuadTemplate is not null)
                 {
                     if (PeakThings.Instance.prefabs.TryGetValue("CamcorderItem", out var prefab) && prefab is not null &&
