@@ -35,7 +35,7 @@ public static class CameraPatcher
         Plugin.SetupCamera(__instance);
         if ((__instance.m_camera.cullingMask & (1 << 26)) == 0)
         {
-            // Culling mask exists
+            // Layer 26 is missing from the culling mask
             __instance.m_camera.cullingMask |= (1<<26);
         }
     }
